@@ -119,6 +119,7 @@ public class GameManager : MonoBehaviour
         _countEnemiesNull = 0;
         _countNull = 0;
         _killLastEnemy = false;
+        lastkill = false;
         // Wave 1 relies on the value of 5 set in SetStartWave, which gives the same count as 1 *
         // 5.
         if(CurrentWave != 1)
@@ -167,11 +168,10 @@ public class GameManager : MonoBehaviour
                         || (Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.y > -0.5f
                    || Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.y < -20f))
                         {
-                        // Recycling may detach the child, so the next GetChild(i) can point at a
-                        // different object or be out of range. The catch below absorbs that
-                        // exception.
-                        Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
+                        // The look-at target goes first: recycling detaches the child, so GetChild(i)
+                        // would then point at a different object or be out of range.
                         Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                        Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                     }
                 }
                 catch (Exception)
@@ -308,14 +308,14 @@ public class GameManager : MonoBehaviour
                     {
                         if (!Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().IsLastEnemyOfWave)
                         {
-                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
                         else
                         {
                             _killLastEnemy = true;
-                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
                     }
                     if (Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.x > 10f
@@ -323,14 +323,14 @@ public class GameManager : MonoBehaviour
                     {
                         if (!Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().IsLastEnemyOfWave)
                         {
-                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
                         else
                         {
                             _killLastEnemy = true;
-                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                            Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
                     }
                 }
@@ -351,6 +351,7 @@ public class GameManager : MonoBehaviour
         if(UIStateManager.instance.CurrentState == UIStateManager.UIStates.GameScreen && 
             GameStateManager.instance.CurrentState == GameStateManager.GameStates.Game)
         {
+            OutSideEnemy();
             if (_killLastEnemy)
             {
                 _countNull++;
@@ -396,8 +397,8 @@ public class GameManager : MonoBehaviour
                 {
                     ComboManager.instance.EnemyKilled();
                     ScoreManager.instance.AddScore(Config.instance.EnemySpawnPos.transform.GetChild(i).GetComponent<EnemyBehaviour>().ScoreValue);
-                    Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                    Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                 }
             }
         }
@@ -411,8 +412,8 @@ public class GameManager : MonoBehaviour
                     ComboManager.instance.EnemyKilled();
                     ScoreManager.instance.AddScore(Config.instance.EnemySpawnPos.transform.GetChild(i).GetComponent<EnemyBehaviour>().ScoreValue);
                     _killLastEnemy = true;
-                    Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
+                    Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                     lastkill = false;
                     _countEnemiesNull = 0;
                 }
