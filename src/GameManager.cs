@@ -59,6 +59,7 @@ public class GameManager : MonoBehaviour
     public void SetStartWave()
     {
         _killLastEnemy = false;
+        lastkill = false;
         ChangeBackground();
         // ChangeBackground runs before this reset, so it sees the previous wave number. It only
         // swaps the background when that number is above 1.
@@ -172,6 +173,7 @@ public class GameManager : MonoBehaviour
                         // would then point at a different object or be out of range.
                         Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
                         Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
+                        i--;
                     }
                 }
                 catch (Exception)
@@ -317,8 +319,9 @@ public class GameManager : MonoBehaviour
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
+                        i--;
                     }
-                    if (Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.x > 10f
+                    else if (Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.x > 10f
                     || Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.transform.localPosition.x < -10f)
                     {
                         if (!Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().IsLastEnemyOfWave)
@@ -332,6 +335,7 @@ public class GameManager : MonoBehaviour
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
                             Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                         }
+                        i--;
                     }
                 }
                 catch (Exception)
@@ -399,6 +403,7 @@ public class GameManager : MonoBehaviour
                     ScoreManager.instance.AddScore(Config.instance.EnemySpawnPos.transform.GetChild(i).GetComponent<EnemyBehaviour>().ScoreValue);
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
+                    i--;
                 }
             }
         }
@@ -416,6 +421,7 @@ public class GameManager : MonoBehaviour
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
                     lastkill = false;
                     _countEnemiesNull = 0;
+                    i--;
                 }
             }
         }

@@ -21,9 +21,11 @@ public class InputManager : MonoBehaviour
                     foreach (RaycastHit2D hit in hits)
                     {
                         // The parent must carry EnemyBehaviour because the collider sits on a
-                        // child object. Touches during pause are ignored here.
+                        // child object. Touches during pause and hits on an enemy already dead are
+                        // ignored here.
                         if(hit.collider.tag == "Enemy" && GameStateManager.instance.CurrentState != GameStateManager.GameStates.Pause &&
-                            hit.collider.transform.parent.GetComponent<EnemyBehaviour>() != null)
+                            hit.collider.transform.parent.GetComponent<EnemyBehaviour>() != null &&
+                            !hit.collider.transform.parent.GetComponent<EnemyBehaviour>().isDead)
                         {
                             HandleTouchOnEnemy(hit);
                         }
@@ -76,8 +78,8 @@ public class InputManager : MonoBehaviour
         // This finds the manager through the object named "MainApp", while the last-enemy flag
         // below goes through the singleton.
         GameManager gameManager = GameObject.Find("MainApp").GetComponent<GameManager>();
-        // Only the first kill lowers the GameManager enemy count. A second hit on an enemy already
-        // marked dead still scores, plays the sound and recycles it again.
+        // Only the first kill lowers the GameManager enemy count. Update passes no hit on an enemy
+        // already marked dead, so a touch over several of its colliders kills it once.
         if (!hit.collider.transform.parent.GetComponent<EnemyBehaviour>().isDead)
         {
             hit.collider.transform.parent.GetComponent<EnemyBehaviour>().isDead = true;

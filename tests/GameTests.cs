@@ -157,6 +157,30 @@ public class GameTests
 
         Assert.Empty(Alive);
         Assert.All(targets, target => Assert.False(target.activeSelf));
+        Until(() => Alive.Length == 2);
+        Array.ForEach(Alive, e => e.transform.localPosition = new Vector3(0, -21, 0));
+        Frames(1);
+        Assert.Empty(Alive);
+    }
+
+    [Fact]
+    public void FromWaveFourFarEnemiesAreRemovedAndScoredAfterTheLastKill()
+    {
+        UIManager.instance.PlayButtonPressed();
+        PlayOutWave();
+        PlayOutWave();
+        PlayOutWave();
+        Until(() => Alive.Any(e => e.IsLastEnemyOfWave));
+
+        Tap(Alive.Single(e => e.IsLastEnemyOfWave).transform.position);
+        Frames(50);
+        EnemyBehaviour[] left = Alive;
+        Array.ForEach(left, e => e.transform.localPosition = new Vector3(9, -19, 0));
+        int score = ScoreManager.instance.Score;
+        Frames(1);
+
+        Assert.Empty(Alive);
+        Assert.Equal(score + left.Sum(e => e.ScoreValue), ScoreManager.instance.Score);
     }
 
     [Fact]
