@@ -59,7 +59,7 @@ public class GameManager : MonoBehaviour
     public void SetStartWave()
     {
         _killLastEnemy = false;
-        lastkill = false;
+        _lastEnemySpawned = false;
         ChangeBackground();
         // ChangeBackground runs before this reset, so it sees the previous wave number. It only
         // swaps the background when that number is above 1.
@@ -82,7 +82,7 @@ public class GameManager : MonoBehaviour
     private int _countNull;
     private int _countEnemiesNull;
     private int _countEnemiesWave;
-    private bool lastkill;
+    private bool _lastEnemySpawned;
 
     public int Enemies
     {
@@ -120,7 +120,7 @@ public class GameManager : MonoBehaviour
         _countEnemiesNull = 0;
         _countNull = 0;
         _killLastEnemy = false;
-        lastkill = false;
+        _lastEnemySpawned = false;
         // Wave 1 relies on the value of 5 set in SetStartWave, which gives the same count as 1 *
         // 5.
         if(CurrentWave != 1)
@@ -244,12 +244,12 @@ public class GameManager : MonoBehaviour
     private void SpawnEnemy(GameObject enemyPrefab)
     {
         // The enemy that brings the count to zero is marked as the wave's last. Update uses
-        // lastkill to watch for it.
+        // _lastEnemySpawned to watch for it.
         _amountOfEnemiesInCurrentWave--;
         if(_amountOfEnemiesInCurrentWave == 0)
         {
             enemyPrefab.Spawn(Config.instance.EnemySpawnPos.transform).GetComponent<EnemyBehaviour>().IsLastEnemyOfWave = true;
-            lastkill = true;
+            _lastEnemySpawned = true;
         }
         else
         {
@@ -372,7 +372,7 @@ public class GameManager : MonoBehaviour
                     _killLastEnemy = false;
                 }
             }
-            else if (lastkill)
+            else if (_lastEnemySpawned)
             {
                 _countEnemiesNull++;
                 // If the last enemy has been alive for more than 350 frames after it spawned, it
@@ -419,7 +419,7 @@ public class GameManager : MonoBehaviour
                     _killLastEnemy = true;
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.GetComponent<EnemyBehaviour>().LookAtGo.Recycle();
                     Config.instance.EnemySpawnPos.transform.GetChild(i).gameObject.Recycle();
-                    lastkill = false;
+                    _lastEnemySpawned = false;
                     _countEnemiesNull = 0;
                     i--;
                 }
