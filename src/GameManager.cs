@@ -76,7 +76,7 @@ public class GameManager : MonoBehaviour
         _frequencyOfEnemySpawn = Config.instance.StartFrequencyOfEnemySpawn;
     }
 
-    private int _correctBackgound;
+    private int _currentBackground;
     private GameObject _objectPool;
     private int _countEnemies;
     private int _countNull;
@@ -144,9 +144,9 @@ public class GameManager : MonoBehaviour
             do
             {
                 randomNumber = UnityEngine.Random.Range(0, backgroundSheetLenght);
-            } while (randomNumber == _correctBackgound);
+            } while (randomNumber == _currentBackground);
 
-            _correctBackgound = randomNumber;
+            _currentBackground = randomNumber;
             UIManager.instance.ChangeBackgroundTexture(randomNumber);
         }
     }
