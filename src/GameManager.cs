@@ -10,7 +10,7 @@ public class GameManager : MonoBehaviour
 {
     [field: SerializeField] public int CurrentWave { get; private set; }
     private int _amountOfEnemiesInCurrentWave = 5;
-    private float _frequencyOfEnemySpawn;
+    private float _enemySpawnInterval;
     private static GameManager _instance;
     /// <summary>
     /// Lazy lookup for when a caller arrives before Awake has run. If no GameManager exists in the
@@ -73,7 +73,7 @@ public class GameManager : MonoBehaviour
         _countEnemies = _amountOfEnemiesInCurrentWave;
         StopCoroutine(nameof(WaitForStartNextWave));
         StopCoroutine(nameof(SpawnWaveOfEnemies));
-        _frequencyOfEnemySpawn = Config.instance.StartFrequencyOfEnemySpawn;
+        _enemySpawnInterval = Config.instance.StartFrequencyOfEnemySpawn;
     }
 
     private int _currentBackground;
@@ -116,7 +116,7 @@ public class GameManager : MonoBehaviour
         ComboManager.instance.ResetVariables();
         UIManager.instance.ChangeWaveNumber();
         UIManager.instance.ActivateWaveNumberTween();
-        DecreaseFrequencyOfEnemySpawn();
+        DecreaseEnemySpawnInterval();
         _countEnemiesNull = 0;
         _countNull = 0;
         _killLastEnemy = false;
@@ -201,7 +201,7 @@ public class GameManager : MonoBehaviour
         while(_amountOfEnemiesInCurrentWave > 0)
         {
             ChooseRandomEnemy();
-            yield return new WaitForSeconds(_frequencyOfEnemySpawn);
+            yield return new WaitForSeconds(_enemySpawnInterval);
         }
     }
 
@@ -283,11 +283,11 @@ public class GameManager : MonoBehaviour
     /// Takes 0.1 seconds off the interval each wave, but only while it is above 0.4. Starting from
     /// 1.0, it stops at about 0.4 after six waves, with float rounding.
     /// </summary>
-    private void DecreaseFrequencyOfEnemySpawn()
+    private void DecreaseEnemySpawnInterval()
     {
-        if(_frequencyOfEnemySpawn > 0.4f)
+        if(_enemySpawnInterval > 0.4f)
         {
-            _frequencyOfEnemySpawn -= 0.1f;
+            _enemySpawnInterval -= 0.1f;
         }
         
     }
